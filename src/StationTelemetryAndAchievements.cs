@@ -105,8 +105,7 @@ namespace WaterRocketGroundStation
                     // target.
                     fd.Target = group + "." + slot; if (!targets.Add(fd.Target)) throw new InvalidDataException("重复目标：" + fd.Target);
                     fd.Mask = maskBit;
-                    int slot2 = slot;
-                    fd.Assign = (sample, value) => values(sample)[slot2] = value;
+                    fd.Assign = (sample, value) => values(sample)[slot] = value;
                 }
                 // A frame enters Lookup only after all its fields pass. Any failure throws out of
                 // Parse, so a partly checked profile is never returned.
@@ -340,7 +339,7 @@ namespace WaterRocketGroundStation
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(file));
                 // Ids are written in Items order, not in completion order, as UTF-8 without a BOM.
-                File.WriteAllLines(tmp, new[] { "WRGS-ACHIEVEMENTS 1", "Enabled=" + (Enabled ? "1" : "0") }.Concat(new[] { "Completed=" + string.Join(",", StationAchievement.Items.Where(x => completed.Contains(x.Id)).Select(x => x.Id)) }).ToArray(), new UTF8Encoding(false));
+                File.WriteAllLines(tmp, new[] { "WRGS-ACHIEVEMENTS 1", "Enabled=" + (Enabled ? "1" : "0"), "Completed=" + string.Join(",", StationAchievement.Items.Where(x => completed.Contains(x.Id)).Select(x => x.Id)) }, new UTF8Encoding(false));
                 if (File.Exists(file)) File.Replace(tmp, file, null); else File.Move(tmp, file);
                 SaveSucceeded = true; Writes++;
             }
