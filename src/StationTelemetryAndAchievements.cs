@@ -58,7 +58,7 @@ namespace WaterRocketGroundStation
                 // A 1-byte length field can hold at most 255, so larger payloads are accepted only
                 // with LengthBytes 2, and never above 4096.
                 if (f == null || f.Id < 0 || f.Id > 255 || p.Lookup.ContainsKey(f.Id) || f.PayloadLength < 1 || f.PayloadLength > 4096 || (p.LengthBytes == 1 && f.PayloadLength > 255)) throw new InvalidDataException("帧ID应唯一且为0～255；数据长度应在长度字段可表示范围内且不超过4096。");
-                if (f.Fields != null && f.Fields.Any(fd => fd != null && (((fd.DisplayName ?? "").Length > 80) || ((fd.Unit ?? "").Length > 24)))) throw new InvalidDataException("字段显示名称最多80字、单位最多24字。");
+                if (f.Fields != null && f.Fields.Any(fd => fd != null && ((fd.DisplayName ?? "").Length > 80 || (fd.Unit ?? "").Length > 24))) throw new InvalidDataException("字段显示名称最多80字、单位最多24字。");
                 // The field total grows only when the frame has at least one field. It adds up
                 // across all frames, so the 256-field cap applies to the whole profile.
                 if (f.Fields == null || f.Fields.Count == 0 || (totalFields += f.Fields.Count) > 256) throw new InvalidDataException("帧字段不能为空，每个模式最多256个字段。");
@@ -78,7 +78,7 @@ namespace WaterRocketGroundStation
                     int slot; if (parts.Length != 2 || !int.TryParse(parts[1], out slot)) throw new InvalidDataException("Target 使用 Angle.0、Pwm.0 等名称和从0开始的下标。");
                     string group = parts[0].ToLowerInvariant();
                     int limit, maskBit;
-                    System.Func<Sample, double[]> values;
+                    Func<Sample, double[]> values;
                     switch (group)
                     {
                         case "angle": values = s => s.Angle; limit = 3; maskBit = 1; break;
