@@ -9,13 +9,13 @@ namespace WaterRocketGroundStation
     internal sealed class StationMainForm : Form
     {
         readonly StationAchievementProgress progress;
-        internal readonly TabControl tabs = new TabControl { Dock = DockStyle.Fill };
+        internal readonly TabControl Tabs = new TabControl { Dock = DockStyle.Fill };
         readonly TabPage settingsPage = new TabPage("程序设置");
         readonly AchievementProgressRail rail = new AchievementProgressRail { Dock = DockStyle.Top, Light = true, Total = StationAchievement.Items.Length };
         readonly ListView list = new ListView { Dock = DockStyle.Fill, View = View.Details, FullRowSelect = true };
         readonly CheckBox enabledBox = new CheckBox { Text = "记录成就", AutoSize = true };
         readonly Label saveNote = new Label { Text = "成就进度读取或保存失败。", AutoSize = true, ForeColor = Color.Firebrick };
-        internal readonly ComboBox parseMode = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 200 };
+        internal readonly ComboBox ParseMode = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 200 };
         readonly Timer timer = new Timer { Interval = 50 };
         readonly System.Diagnostics.Stopwatch tickClock = System.Diagnostics.Stopwatch.StartNew();
         CustomTelemetryProfile imported;
@@ -32,15 +32,15 @@ namespace WaterRocketGroundStation
             var import = new Button { Text = "导入高级解析模板", AutoSize = true };
             var export = new Button { Text = "导出高级解析模板", AutoSize = true };
             var row = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
-            row.Controls.AddRange(new Control[] { new Label { Text = "数据与分析 → 回传解析", AutoSize = true, Anchor = AnchorStyles.Left }, parseMode, import, export });
+            row.Controls.AddRange(new Control[] { new Label { Text = "数据与分析 → 回传解析", AutoSize = true, Anchor = AnchorStyles.Left }, ParseMode, import, export });
             settingsPage.Controls.Add(row);
-            parseMode.Items.Add("标准遥测"); parseMode.SelectedIndex = 0;
-            tabs.TabPages.AddRange(new[] { achievements, settingsPage });
-            Controls.Add(tabs);
+            ParseMode.Items.Add("标准遥测"); ParseMode.SelectedIndex = 0;
+            Tabs.TabPages.AddRange(new[] { achievements, settingsPage });
+            Controls.Add(Tabs);
             RefreshAchievements();
             enabledBox.CheckedChanged += delegate { progress.SetEnabled(enabledBox.Checked); RefreshAchievements(); };
             reset.Click += delegate { progress.Reset(); RefreshAchievements(); };
-            tabs.SelectedIndexChanged += delegate { if (tabs.SelectedTab == settingsPage && progress.Complete("explore_settings")) RefreshAchievements(); };
+            Tabs.SelectedIndexChanged += delegate { if (Tabs.SelectedTab == settingsPage && progress.Complete("explore_settings")) RefreshAchievements(); };
             import.Click += delegate
             {
                 using (var dialog = new OpenFileDialog { Filter = "解析模板 (*.json)|*.json|所有文件|*.*" })
@@ -57,7 +57,7 @@ namespace WaterRocketGroundStation
             timer.Start();
         }
         /// <summary>The imported profile while its name is selected; null in the standard mode.</summary>
-        internal CustomTelemetryProfile ActiveProfile { get { return parseMode.SelectedIndex > 0 ? imported : null; } }
+        internal CustomTelemetryProfile ActiveProfile { get { return ParseMode.SelectedIndex > 0 ? imported : null; } }
         internal void ExportTemplate(string path) { File.WriteAllText(path, CustomTelemetryProfile.Template(), new UTF8Encoding(false)); }
         /// <summary>Returns null when the profile is active, else the reason; a failure keeps the current mode.</summary>
         internal string ImportTemplate(string path)
@@ -66,8 +66,8 @@ namespace WaterRocketGroundStation
             try { profile = CustomTelemetryProfile.Parse(File.ReadAllText(path, Encoding.UTF8)); }
             catch (Exception ex) { return ex.Message; }
             imported = profile;
-            if (parseMode.Items.Count > 1) parseMode.Items.RemoveAt(1);
-            parseMode.Items.Add(profile.Name); parseMode.SelectedIndex = 1;
+            if (ParseMode.Items.Count > 1) ParseMode.Items.RemoveAt(1);
+            ParseMode.Items.Add(profile.Name); ParseMode.SelectedIndex = 1;
             return null;
         }
         void RefreshAchievements()

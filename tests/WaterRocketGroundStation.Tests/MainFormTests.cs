@@ -19,26 +19,26 @@ public class MainFormTests
         {
             form.Show();
             Assert.Equal("地面站 · 本地构建", form.Text);
-            Assert.Equal("成就清单", form.tabs.SelectedTab.Text);
+            Assert.Equal("成就清单", form.Tabs.SelectedTab.Text);
             string good = Path.Combine(dir, "template.json"), bad = Path.Combine(dir, "bad.json");
             form.ExportTemplate(good);
             Assert.Null(form.ImportTemplate(good));
             var active = form.ActiveProfile;
-            Assert.Equal("自定义姿态示例", form.parseMode.Text);
+            Assert.Equal("自定义姿态示例", form.ParseMode.Text);
             File.WriteAllText(bad, File.ReadAllText(good).Replace("\"AA AA\"", "\"AA ZZ\""));
             Assert.Contains("HeaderHex", form.ImportTemplate(bad));
-            Assert.Equal("自定义姿态示例", form.parseMode.Text);
+            Assert.Equal("自定义姿态示例", form.ParseMode.Text);
             Assert.Same(active, form.ActiveProfile);
-            form.parseMode.SelectedIndex = 0;
+            form.ParseMode.SelectedIndex = 0;
             Assert.Null(form.ActiveProfile);
 
-            form.tabs.SelectedIndex = 1;
+            form.Tabs.SelectedIndex = 1;
             Assert.Contains("Completed=explore_settings", File.ReadAllLines(file));
-            var page = form.tabs.TabPages[0];
+            var page = form.Tabs.TabPages[0];
             var rail = page.Controls.OfType<AchievementProgressRail>().Single();
             for (var until = DateTime.Now.AddSeconds(5); rail.Completed != 1 && DateTime.Now < until; Thread.Sleep(10)) Application.DoEvents();
             Assert.Equal(1, rail.Completed);
-            form.tabs.SelectedIndex = 0;
+            form.Tabs.SelectedIndex = 0;
             var bar = page.Controls.OfType<FlowLayoutPanel>().Single();
             bar.Controls.OfType<CheckBox>().Single().Checked = false;
             bar.Controls.OfType<Button>().Single().PerformClick();
